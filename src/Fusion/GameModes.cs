@@ -1,0 +1,5 @@
+namespace Fusion {
+  public enum GameMode {
+    Normal, Predator, Hoard, Sport, Wraith, Dance
+  }
+}

@@ -1,0 +1,103 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Graphics.PackedVector;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+
+using System;
+
+namespace Fusion {
+  public class WyrmModel {
+    public static Vector4[] teethColors = new Vector4[] {
+      Creature.detailColor, Creature.detailColor, Creature.detailColor, Creature.detailColor,
+      Creature.detailColor, Creature.detailColor, Creature.detailColor, Creature.detailColor
+    };
+
+    public static Matrix[] teethMatrices = new Matrix[8];
+    public static Matrix[] bodyMatrices = new Matrix[1024];
+    public static Vector4[] bodyColors = new Vector4[1024];
+
+    public static Model headModel;
+    public static InstancedModel toothModel;
+    public static InstancedModel bodyModel;
+    public static Model tailModel;
+
+    public static int length;
+    public static Matrix headMatrix;
+    public static Matrix tailMatrix;
+
+    public static void UpdateMatrices(Creature creature) {
+      Matrix baseMat = Matrix.CreateScale(creature.radius * creature.edgeScale);
+      headMatrix = baseMat *
+        Matrix.CreateRotationZ(creature.angle) *
+        Matrix.CreateTranslation(creature.origin);
+      teethMatrices[0] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 0.00f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[1] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 0.25f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[2] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 0.50f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[3] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 0.75f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[4] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 1.00f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[5] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 1.25f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[6] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 1.50f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+      teethMatrices[7] = baseMat * Matrix.CreateRotationX(creature.jawAngle) * Matrix.CreateRotationY(MathHelper.Pi * 1.75f) *
+        Matrix.CreateRotationZ(creature.angle) * Matrix.CreateTranslation(creature.origin);
+
+      length = creature.currentLength;
+
+      float dashCount = length * creature.dashCharge;
+      for (int i = 0; i < length; i++) {
+        Matrix mat = Matrix.CreateScale(creature.pieces[i].radius * creature.pieces[i].edgeScale) *
+            Matrix.CreateRotationZ(creature.pieces[i].angle) *
+            Matrix.CreateTranslation(creature.pieces[i].origin);
+        bodyMatrices[i] = mat;
+
+        if ((Core.game.mode == GameMode.Normal || Core.game.mode == GameMode.Predator) &&
+          i <= creature.predatorTimer) {
+          bodyColors[i] = Creature.predatorColor;
+        } else {
+          bodyColors[i] = creature.Color;
+        }
+
+        if (i < dashCount) {
+          bodyColors[i] += Creature.dashColor;
+        }
+      }
+
+      if (length > 0) {
+        tailMatrix = Matrix.CreateScale(creature.tailPiece.radius * creature.tailPiece.edgeScale) *
+            Matrix.CreateRotationZ(creature.tailPiece.angle) *
+            Matrix.CreateTranslation(creature.tailPiece.origin);
+      }
+    }
+
+    public static void Draw(Creature creature) {
+      UpdateMatrices(creature);
+
+      if (creature.predatorTimer > 0 && creature.predatorFlash > 0 &&
+        (Core.game.mode == GameMode.Normal || Core.game.mode == GameMode.Predator)) {
+        Core.shineEffect.Parameters["Color"].SetValue(Creature.predatorColor);
+      } else {
+        Core.shineEffect.Parameters["Color"].SetValue(creature.Color);
+      }
+
+      Common.DrawModel(headModel, Core.shineEffect, headMatrix);
+      toothModel.DrawInstances(teethMatrices, teethColors);
+
+      if (length > 0) {
+        var matrices = new Matrix[length];
+        Array.Copy(bodyMatrices, matrices, length);
+        bodyModel.DrawInstances(matrices, bodyColors);
+
+        Core.shineEffect.Parameters["Color"].SetValue(creature.Color);
+        Common.DrawModel(tailModel, Core.shineEffect, tailMatrix);
+      }
+    }
+  }
+}

@@ -1,0 +1,115 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+namespace Fusion
+{
+    public class InstancedMesh
+    {
+        private const int MaxInstances = 40;
+        private const int SizeOfVector4 = 16;
+        private const int SizeOfMatrix = 64;
+        private int indexCount;
+        private int vertexCount;
+        private int vertexStride;
+        public PrimitiveType primitiveType;
+        private VertexDeclaration vertexDeclaration;
+        private VertexBuffer vertexBuffer;
+        private IndexBuffer indexBuffer;
+        private Matrix[] tempMatrices = new Matrix[40];
+        private Vector4[] tempColors = new Vector4[40];
+        public InstancedMesh(Model model)
+        {
+            this.primitiveType = PrimitiveType.TriangleList;
+            this.vertexDeclaration = new VertexDeclaration(Core.graphicsDevice, VertexPositionNormalTexture.VertexElements);
+            this.ReadModel(model);
+        }
+        public InstancedMesh(InstancedModel model)
+        {
+            this.primitiveType = PrimitiveType.TriangleList;
+            this.vertexDeclaration = new VertexDeclaration(Core.graphicsDevice, VertexPositionNormalTexture.VertexElements);
+            this.ReadModel(model);
+        }
+        public InstancedMesh()
+        {
+            this.primitiveType = PrimitiveType.TriangleList;
+            this.vertexDeclaration = new VertexDeclaration(Core.graphicsDevice, VertexPositionNormalTexture.VertexElements);
+        }
+        public void Draw(Matrix[] instanceTransforms, Vector4[] instanceColors)
+        {
+            this.SetRenderStates();
+            Core.shineInstanced.Begin();
+            foreach (EffectPass pass in Core.shineInstanced.CurrentTechnique.Passes)
+            {
+                pass.Begin();
+                for (int i = 0; i < instanceTransforms.Length; i += MaxInstances)
+                {
+                    int num = instanceTransforms.Length - i;
+                    if (num > MaxInstances)
+                    {
+                        num = MaxInstances;
+                    }
+                    Array.Copy(instanceTransforms, i, this.tempMatrices, 0, num);
+                    Array.Copy(instanceColors, i, this.tempColors, 0, num);
+                    Core.shineInstanced.Parameters["InstanceTransforms"].SetValue(this.tempMatrices);
+                    Core.shineInstanced.Parameters["InstanceColors"].SetValue(this.tempColors);
+                    Core.shineInstanced.CommitChanges();
+                    Core.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num * this.vertexCount, 0, num * this.indexCount / 3);
+                }
+                pass.End();
+            }
+            Core.shineInstanced.End();
+        }
+        private void SetRenderStates()
+        {
+            Core.graphicsDevice.VertexDeclaration = this.vertexDeclaration;
+            Core.graphicsDevice.Vertices[0].SetSource(this.vertexBuffer, 0, this.vertexStride);
+            Core.graphicsDevice.Indices = this.indexBuffer;
+            Core.shineInstanced.Parameters["VertexCount"].SetValue(this.vertexCount);
+        }
+        private void ReplicateIndexData(int[] indices)
+        {
+            ushort[] array = new ushort[indices.Length * MaxInstances];
+            int num = 0;
+            for (int i = 0; i < MaxInstances; i++)
+            {
+                int num2 = i * this.vertexCount;
+                for (int j = 0; j < this.indexCount; j++)
+                {
+                    array[num] = (ushort)(indices[j] + num2);
+                    num++;
+                }
+            }
+            if (this.indexBuffer != null)
+            {
+                this.indexBuffer.Dispose();
+            }
+            this.indexBuffer = new IndexBuffer(Core.graphicsDevice, 2 * array.Length, BufferUsage.None, IndexElementSize.SixteenBits);
+            this.indexBuffer.SetData<ushort>(array);
+        }
+        public void ReadModel(InstancedModel model)
+        {
+            InstancedModelPart instancedModelPart = model.modelParts[0];
+            this.indexCount = instancedModelPart.indexCount;
+            int[] array = new int[this.indexCount];
+            instancedModelPart.indexBuffer.GetData<int>(array);
+            this.vertexCount = instancedModelPart.vertexCount;
+            this.vertexStride = instancedModelPart.vertexStride;
+            this.vertexDeclaration = instancedModelPart.vertexDeclaration;
+            this.vertexBuffer = instancedModelPart.vertexBuffer;
+            this.ReplicateIndexData(array);
+        }
+        public void ReadModel(Model model)
+        {
+            this.ReadBuffer(Mesh.triCubeIndices, Mesh.cubeVertices);
+        }
+        public void ReadBuffer(int[] indices, VertexPositionNormalTexture[] vertices)
+        {
+            this.indexCount = indices.Length;
+            this.vertexCount = vertices.Length;
+            this.vertexStride = VertexPositionNormalTexture.SizeInBytes;
+            this.vertexBuffer = new VertexBuffer(Core.graphicsDevice, this.vertexCount * this.vertexStride, BufferUsage.None);
+            this.vertexBuffer.SetData<VertexPositionNormalTexture>(vertices);
+            this.ReplicateIndexData(indices);
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+namespace Fusion
+{
+    public class Mesh : Entity
+    {
+        public static VertexDeclaration vertexDeclaration;
+        public static Vector2 TL = new Vector2(0f, 0f);
+        public static Vector2 TR = new Vector2(1f, 0f);
+        public static Vector2 BL = new Vector2(0f, 1f);
+        public static Vector2 BR = new Vector2(1f, 1f);
+        public static VertexPositionNormalTexture[] quadVertices = new VertexPositionNormalTexture[]
+        {
+            new VertexPositionNormalTexture(new Vector3(-0.5f, 0.5f, 0f), Vector3.Up, Mesh.TL),
+            new VertexPositionNormalTexture(new Vector3(0.5f, 0.5f, 0f), Vector3.Up, Mesh.TR),
+            new VertexPositionNormalTexture(new Vector3(-0.5f, -0.5f, 0f), Vector3.Up, Mesh.BL),
+            new VertexPositionNormalTexture(new Vector3(0.5f, -0.5f, 0f), Vector3.Up, Mesh.BR)
+        };
+        public static VertexPositionNormalTexture[] cubeVertices = new VertexPositionNormalTexture[]
+        {
+            new VertexPositionNormalTexture(new Vector3(-0.5f, 0.5f, 0.5f), Vector3.Up, Mesh.TL),
+            new VertexPositionNormalTexture(new Vector3(0.5f, 0.5f, 0.5f), Vector3.Up, Mesh.TR),
+            new VertexPositionNormalTexture(new Vector3(0.5f, -0.5f, 0.5f), Vector3.Up, Mesh.BR),
+            new VertexPositionNormalTexture(new Vector3(-0.5f, -0.5f, 0.5f), Vector3.Up, Mesh.BL),
+            new VertexPositionNormalTexture(new Vector3(-0.5f, 0.5f, -0.5f), Vector3.Up, Mesh.TL),
+            new VertexPositionNormalTexture(new Vector3(0.5f, 0.5f, -0.5f), Vector3.Up, Mesh.TR),
+            new VertexPositionNormalTexture(new Vector3(0.5f, -0.5f, -0.5f), Vector3.Up, Mesh.BR),
+            new VertexPositionNormalTexture(new Vector3(-0.5f, -0.5f, -0.5f), Vector3.Up, Mesh.BL)
+        };
+        public static int[] triQuadIndices = new int[]
+        {
+            0,
+            1,
+            2,
+            3
+        };
+        public static int[] lineQuadIndices = new int[]
+        {
+            0,
+            1,
+            3,
+            2,
+            0
+        };
+        public static int[] triCubeIndices = new int[]
+        {
+            0,
+            1,
+            2,
+            0,
+            2,
+            3,
+            0,
+            3,
+            4,
+            4,
+            3,
+            7,
+            3,
+            2,
+            7,
+            7,
+            2,
+            6,
+            2,
+            1,
+            6,
+            6,
+            1,
+            5,
+            1,
+            0,
+            5,
+            0,
+            4,
+            5,
+            6,
+            5,
+            4,
+            7,
+            6,
+            4
+        };
+        public VertexPositionNormalTexture[] vertices;
+        public int[] indices;
+        public PrimitiveType primType;
+        public string technique;
+        public Vector4 color;
+        public Matrix world;
+        public Mesh()
+        {
+            this.primType = PrimitiveType.LineStrip;
+            this.color = new Vector4(1f, 1f, 1f, 0f);
+            this.technique = "Basic";
+            if (Mesh.vertexDeclaration == null)
+            {
+                Mesh.vertexDeclaration = new VertexDeclaration(Core.graphicsDevice, VertexPositionNormalTexture.VertexElements);
+            }
+        }
+        public override void Draw(GameTime time)
+        {
+            if (this.indices.Length > 0)
+            {
+                Core.graphicsDevice.VertexDeclaration = Mesh.vertexDeclaration;
+                Matrix value = Matrix.CreateScale(this.scale) * Matrix.CreateRotationZ(this.angle) * Matrix.CreateTranslation(this.origin);
+                Core.shineEffect.Parameters["World"].SetValue(value);
+                Core.shineEffect.Parameters["Color"].SetValue(this.color);
+                Core.shineEffect.Begin();
+                using (IEnumerator<EffectPass> enumerator = Core.shineEffect.CurrentTechnique.Passes.GetEnumerator())
+                {
+                    while (enumerator.MoveNext())
+                    {
+                        EffectPass current = enumerator.Current;
+                        current.Begin();
+                        Core.graphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(this.primType, this.vertices, 0, this.vertices.Length, this.indices, 0, Mesh.NumPrims(this.primType, this.indices.Length));
+                        current.End();
+                    }
+                }
+                Core.shineEffect.End();
+            }
+        }
+        public void DrawBatched(Matrix[] transforms, Vector4[] colors)
+        {
+            if (this.indices.Length > 0)
+            {
+                Core.graphicsDevice.VertexDeclaration = Mesh.vertexDeclaration;
+                EffectParameter effectParameter = Core.shineEffect.Parameters["World"];
+                EffectParameter effectParameter2 = Core.shineEffect.Parameters["Color"];
+                Core.shineEffect.Parameters["View"].SetValue(ConstrictorGame.instance.gameCam.view);
+                Core.shineEffect.Parameters["Projection"].SetValue(ConstrictorGame.instance.gameCam.projection);
+                Core.shineEffect.CurrentTechnique = Core.shineEffect.Techniques[this.technique];
+                Core.shineEffect.Begin();
+                using (IEnumerator<EffectPass> enumerator = Core.shineEffect.CurrentTechnique.Passes.GetEnumerator())
+                {
+                    while (enumerator.MoveNext())
+                    {
+                        EffectPass current = enumerator.Current;
+                        current.Begin();
+                        for (int i = 0; i < transforms.Length; i++)
+                        {
+                            effectParameter.SetValue(transforms[i]);
+                            if (i < colors.Length)
+                            {
+                                effectParameter2.SetValue(colors[i]);
+                            }
+                            Core.shineEffect.CommitChanges();
+                            Core.graphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(this.primType, this.vertices, 0, this.vertices.Length, this.indices, 0, Mesh.NumPrims(this.primType, this.indices.Length));
+                        }
+                        current.End();
+                    }
+                }
+                Core.shineEffect.End();
+            }
+        }
+        public void SetMesh(int[] indexData, VertexPositionNormalTexture[] vertexData)
+        {
+            this.indices = indexData;
+            this.vertices = vertexData;
+        }
+        public void SetMesh(Model model)
+        {
+            model.Meshes[0].IndexBuffer.GetData<int>(this.indices);
+            model.Meshes[0].VertexBuffer.GetData<VertexPositionNormalTexture>(this.vertices);
+        }
+        public static int VertsPerPrim(PrimitiveType type)
+        {
+            int result;
+            if (type == PrimitiveType.LineList)
+            {
+                result = 2;
+            }
+            else
+            {
+                if (type == PrimitiveType.LineStrip)
+                {
+                    result = 1;
+                }
+                else
+                {
+                    if (type == PrimitiveType.PointList)
+                    {
+                        result = 1;
+                    }
+                    else
+                    {
+                        if (type == PrimitiveType.TriangleFan)
+                        {
+                            result = 1;
+                        }
+                        else
+                        {
+                            if (type == PrimitiveType.TriangleList)
+                            {
+                                result = 3;
+                            }
+                            else
+                            {
+                                if (type == PrimitiveType.TriangleStrip)
+                                {
+                                    result = 1;
+                                }
+                                else
+                                {
+                                    result = 1;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+        public static int NumPrims(PrimitiveType type, int verts)
+        {
+            int num = 0;
+            if (type == PrimitiveType.LineStrip)
+            {
+                num = 1;
+            }
+            else
+            {
+                if (type == PrimitiveType.TriangleFan || type == PrimitiveType.TriangleStrip)
+                {
+                    num = 2;
+                }
+            }
+            return (verts - num) / Mesh.VertsPerPrim(type);
+        }
+        public void GenerateGrid2D(Vector2 tl, Vector2 br, float cellsize, Color color)
+        {
+            Mesh mesh = new Mesh();
+            mesh.Initialize();
+            List<VertexPositionNormalTexture> list = new List<VertexPositionNormalTexture>();
+            List<int> list2 = new List<int>();
+            this.primType = PrimitiveType.LineList;
+            int num = 0;
+            for (int i = 0; i <= (int)((br.X - tl.X) / cellsize); i++)
+            {
+                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + (float)i * cellsize, tl.Y, 0f), Vector3.Up, default(Vector2)));
+                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + (float)i * cellsize, br.Y, 0f), Vector3.Up, default(Vector2)));
+                list2.Add(num++);
+                list2.Add(num++);
+            }
+            for (int j = 0; j <= (int)((br.Y - tl.Y) / cellsize); j++)
+            {
+                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X, tl.Y + (float)j * cellsize, 0f), Vector3.Up, default(Vector2)));
+                list.Add(new VertexPositionNormalTexture(new Vector3(br.X, tl.Y + (float)j * cellsize, 0f), Vector3.Up, default(Vector2)));
+                list2.Add(num++);
+                list2.Add(num++);
+            }
+            this.vertices = list.ToArray();
+            this.indices = list2.ToArray();
+        }
+    }
+}
