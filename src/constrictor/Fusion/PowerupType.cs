@@ -12,5 +12,6 @@ namespace Fusion
         Predator,
         Untouchable,
         Ball,
+        Warp,
     }
 }

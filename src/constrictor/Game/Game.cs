@@ -35,7 +35,7 @@ namespace Fusion
         public Camera chaseCam;
         public float chaseCamFade = 0;
 
-        public BloomComponent bloomer;
+        public PostProcessing bloomer;
         public GameGrid grid;
         public ParticleManager particleManager;
 
@@ -95,7 +95,7 @@ namespace Fusion
             menu = new Menu();
             powerups = new List<Entity>();
             deadPowerups = new List<Entity>();
-            bloomer = new BloomComponent(Core.instance);
+            bloomer = new PostProcessing(Core.instance);
         }
 
         #endregion

@@ -177,14 +177,22 @@ namespace Fusion
         /// Helper for drawing a texture into the current rendertarget,
         /// using a custom shader to apply postprocessing effects.
         /// </summary>
-        public static void DrawFullscreen(Texture2D texture, Effect effect)
+        public void DrawFullscreen(Texture2D texture, Effect effect)
+        {
+            DrawFullscreenQuad(texture, Core.bufferWidth, Core.bufferHeight, effect);
+        }
+
+        /// <summary>
+        /// Draws a texture over width x height of the current rendertarget, through an effect.
+        /// </summary>
+        public void DrawFullscreenQuad(Texture2D texture, int width, int height, Effect effect)
         {
             effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
                 pass.Begin();
                 
-                Core.spriteBatch.Draw(texture, new Rectangle(0, 0, Core.bufferWidth, Core.bufferHeight), Color.White);
+                Core.spriteBatch.Draw(texture, new Rectangle(0, 0, width, height), Color.White);
 
                 Core.EndBatch();
                 pass.End();

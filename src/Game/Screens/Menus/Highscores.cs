@@ -139,7 +139,7 @@ namespace Fusion
             if (!totalScores.ContainsKey(Core.game.mode))
                 totalScores[Core.game.mode] = new Dictionary<string, int>();
 
-            if (saveRequired && Core.game.boredTimer >= 6f)
+            if (saveRequired && Core.game.boredTimer >= 2f)
                 Highscores.Save();
         }
 
