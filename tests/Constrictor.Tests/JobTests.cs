@@ -108,6 +108,10 @@ namespace Constrictor.Tests
 
             Creature python = core.Join(PlayerIndex.One);
             Assert.Equal("Python", python.name);
+            Vector3 spawn = python.origin;
+            core.Seconds(0.5f);
+            Assert.NotEqual(spawn, python.origin);
+            Assert.Equal(5, python.currentLength);
             Assert.Equal("Dragon", core.Join(PlayerIndex.Two, Buttons.LeftShoulder).name);
             Assert.Equal("Python", core.Join(PlayerIndex.Three, Buttons.RightShoulder).name);
             Assert.Equal("Wyrm", core.Join(PlayerIndex.Four).name);
