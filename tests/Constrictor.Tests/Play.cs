@@ -28,6 +28,8 @@ namespace Constrictor.Tests
             Highscores.scoreData = null;
             Highscores.totalScores = null;
             Highscores.saveRequired = false;
+            // Food and spawn points are drawn at random: each start seeds the game's Random alike, so it plays the same game.
+            typeof(Common).GetField("pRnd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Common.inst, new Random(0));
             Keyboard.SetState(new KeyboardState());
             for (int i = 0; i < 4; i++)
                 GamePad.SetState((PlayerIndex)i, new GamePadState());
