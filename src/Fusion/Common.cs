@@ -260,10 +260,13 @@ namespace Fusion {
 			fValue *= k;
 			fIncrement *= k;
 
-			if (fValue % fIncrement < fIncrement * 0.5f)
-				return (fValue - (fValue % fIncrement)) / k; // rounding DOWN
+			float remainder = fValue % fIncrement;
+			if (remainder < 0) remainder += fIncrement;
+
+			if (remainder < fIncrement * 0.5f)
+				return (fValue - remainder) / k; // rounding DOWN
 			else
-				return (fValue - (fValue % fIncrement) + fIncrement) / k; // rounding UP
+				return (fValue - remainder + fIncrement) / k; // rounding UP
 		}
 
 		//Drop in Vector4 methods from C++ library.
@@ -355,8 +358,8 @@ namespace Fusion {
 		public static List<string> SplitStringList(string str, string split) {
 			List<string> pList = new List<string>();
 			for (int i = 0; i >= 0; i = str.IndexOf(split, i) + split.Length) {
-				int next = str.IndexOf(split, i) + split.Length;
-				if (next - i > 0 && next >= 0) {
+				int next = str.IndexOf(split, i);
+				if (next >= 0 && split.Length > 0) {
 					pList.Add(str.Substring(i, next - i));
 				} else {
 					pList.Add(str.Substring(i, str.Length - i));

@@ -44,7 +44,7 @@ namespace Fusion {
         bodyMatrices[i] = mat;
 
         if ((Core.game.mode == GameMode.Normal || Core.game.mode == GameMode.Predator) &&
-          i <= creature.predatorTimer) {
+          i < creature.predatorTimer) {
           bodyColors[i] = Creature.predatorColor;
         } else {
           bodyColors[i] = creature.Color;

@@ -68,14 +68,14 @@ namespace Fusion
         }
         private void ReplicateIndexData(int[] indices)
         {
-            ushort[] array = new ushort[indices.Length * MaxInstances];
+            int[] array = new int[indices.Length * MaxInstances];
             int num = 0;
             for (int i = 0; i < MaxInstances; i++)
             {
                 int num2 = i * this.vertexCount;
                 for (int j = 0; j < this.indexCount; j++)
                 {
-                    array[num] = (ushort)(indices[j] + num2);
+                    array[num] = indices[j] + num2;
                     num++;
                 }
             }
@@ -83,8 +83,8 @@ namespace Fusion
             {
                 this.indexBuffer.Dispose();
             }
-            this.indexBuffer = new IndexBuffer(Core.graphicsDevice, 2 * array.Length, BufferUsage.None, IndexElementSize.SixteenBits);
-            this.indexBuffer.SetData<ushort>(array);
+            this.indexBuffer = new IndexBuffer(Core.graphicsDevice, 4 * array.Length, BufferUsage.None, IndexElementSize.ThirtyTwoBits);
+            this.indexBuffer.SetData<int>(array);
         }
         public void ReadModel(InstancedModel model)
         {

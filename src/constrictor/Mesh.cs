@@ -160,6 +160,8 @@ namespace Fusion
         }
         public void SetMesh(Model model)
         {
+            this.indices = new int[model.Meshes[0].IndexBuffer.SizeInBytes / 4];
+            this.vertices = new VertexPositionNormalTexture[model.Meshes[0].VertexBuffer.SizeInBytes / VertexPositionNormalTexture.SizeInBytes];
             model.Meshes[0].IndexBuffer.GetData<int>(this.indices);
             model.Meshes[0].VertexBuffer.GetData<VertexPositionNormalTexture>(this.vertices);
         }
@@ -234,6 +236,7 @@ namespace Fusion
             List<VertexPositionNormalTexture> list = new List<VertexPositionNormalTexture>();
             List<int> list2 = new List<int>();
             this.primType = PrimitiveType.LineList;
+            this.color = color.ToVector4();
             int num = 0;
             for (int i = 0; i <= (int)((br.X - tl.X) / cellsize); i++)
             {

@@ -1,7 +1,8 @@
 // Stands in for Microsoft XNA Framework 3.1, which runs only on Windows with DirectX and which no registry
 // serves: a renderer that draws nothing. Devices, textures, render targets and buffers keep what they are
 // given; draw, clear and resolve calls do nothing. Effects are placeholders: their parameters, structure
-// members and techniques are made on first use by name, and each technique has one pass.
+// members and techniques are made on first use by name, each technique has one pass, and each parameter, whose
+// size the placeholder does not say, is an array of one element.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -129,6 +130,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage) { bytes = new byte[sizeInBytes]; }
 
+        public int SizeInBytes => bytes.Length;
+
         public void SetData<T>(T[] data) where T : struct => BufferData.Set(bytes, data);
         public void GetData<T>(T[] data) where T : struct => BufferData.Get(bytes, data);
         public void Dispose() { }
@@ -139,6 +142,8 @@ namespace Microsoft.Xna.Framework.Graphics
         private readonly byte[] bytes;
 
         public IndexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage, IndexElementSize elementSize) { bytes = new byte[sizeInBytes]; }
+
+        public int SizeInBytes => bytes.Length;
 
         public void SetData<T>(T[] data) where T : struct => BufferData.Set(bytes, data);
         public void GetData<T>(T[] data) where T : struct => BufferData.Get(bytes, data);
@@ -211,8 +216,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class EffectParameter
     {
+        private List<EffectParameter> elements;
+
         public EffectCollection<EffectParameter> StructureMembers { get; } = new EffectCollection<EffectParameter>();
-        public IList<EffectParameter> Elements { get; } = new List<EffectParameter>();
+        public IList<EffectParameter> Elements => elements ??= new List<EffectParameter> { new EffectParameter() };
 
         public void SetValue<T>(T value) { }
     }

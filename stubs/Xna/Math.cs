@@ -145,6 +145,8 @@ namespace Microsoft.Xna.Framework
 
         public Color(Vector4 color) : this(color.X, color.Y, color.Z, color.W) { }
 
+        public Vector4 ToVector4() => new Vector4(R / 255f, G / 255f, B / 255f, A / 255f);
+
         public static Color TransparentBlack => default;
         public static Color Black => FromBytes(0, 0, 0);
         public static Color White => FromBytes(255, 255, 255);

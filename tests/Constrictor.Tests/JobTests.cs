@@ -190,6 +190,16 @@ namespace Constrictor.Tests
 
             core.Seconds(3);
             Assert.NotEmpty(Play.Powerups);
+
+            // A body one piece short of the longest there is grows to it, and no further, however much more it eats.
+            Vector3 step = Common.AngleToV3(python.angle) * 12;
+            for (int i = 0; i < Creature.MaxLength - 1; i++)
+                python.pieces[i] = new Creature.Piece(python.origin - step * (i + 1), python.angle, 6);
+            python.currentLength = python.targetLength = Creature.MaxLength - 2;
+            python.CollidePowerup(Play.Spawn(PowerupType.PelletLarge, python.origin));
+            core.Seconds(1);
+            Assert.True(python.active);
+            Assert.Equal(Creature.MaxLength - 1, python.currentLength);
         }
 
         [Fact]

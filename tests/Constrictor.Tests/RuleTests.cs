@@ -37,6 +37,7 @@ namespace Constrictor.Tests
             Highscores.Add("C", 10);
             Assert.Equal("C10 B9 G8 D7 A6 F4", string.Join(" ", Highscores.topScores.Select(s => s.name + s.score)));
             Assert.Equal(6, Highscores.GetBestScore("A"));
+            Assert.Single(Highscores.bestScore, score => score.name == "A");
             Assert.Equal(5 + 3 + 6, Highscores.GetTotalScore("A"));
             Assert.Equal(0, Highscores.GetBestScore("H"));
 
@@ -192,6 +193,14 @@ namespace Constrictor.Tests
             Assert.Equal(0, right.Y, 4);
             Assert.Equal(MathF.PI / 2, Common.V2ToAngle(new Vector2(3, 0)), 4);
             Assert.Equal(0, Common.V2ToAngle(Vector2.Zero));
+        }
+
+        [Fact]
+        public void Strings_SplitAtEachSeparatorAndLeaveItOut()
+        {
+            Assert.Equal(new[] { "a", "", "b" }, Common.SplitStringList("a,,b", ","));
+            Assert.Equal(new[] { "ab" }, Common.SplitStringList("ab", "::"));
+            Assert.Equal(new[] { "a", "b" }, Common.SplitStringList("a::b", "::"));
         }
 
         [Fact]

@@ -490,7 +490,7 @@ namespace Fusion
             if (targetLength == 0)
                 Destroy();
 
-            if (currentLength < targetLength)
+            if (currentLength < targetLength && currentLength < MaxLength - 1)
                 AddPiece();
 
             while (currentLength > targetLength)

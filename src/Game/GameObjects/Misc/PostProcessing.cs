@@ -81,12 +81,19 @@ namespace Fusion
         {
             GraphicsDevice.ResolveBackBuffer(resolveTexture);
             
-            brightExtract.Parameters["BrightThreshold"].SetValue(0.25f);
+            brightExtract.Parameters["BrightThreshold"].SetValue(bloomSettings.BloomThreshold);
             GraphicsDevice.SetRenderTarget(0, renderTarget1);
             DrawFullscreen(resolveTexture, brightExtract);
 
             Core.graphicsDevice.SetRenderTarget(0, null);
-            Core.spriteBatch.Draw(renderTarget1.GetTexture(), new Rectangle(0, 0, Core.bufferWidth, Core.bufferHeight), Color.White);
+            SetBlurParameters(1.0f / renderTarget1.Width, 0);   // Horizontal
+            DrawFullscreen(renderTarget1.GetTexture(), gaussianBlur, renderTarget2);
+            SetBlurParameters(0, 1.0f / renderTarget2.Height);   // Vertical
+            DrawFullscreen(renderTarget2.GetTexture(), gaussianBlur, renderTarget1);
+
+            // Combine the blurred bloom with the scene.
+            Core.graphicsDevice.Textures[1] = resolveTexture;
+            DrawFullscreen(renderTarget1.GetTexture(), bloomCombine);
         }
 
         private Texture2D GaussianBlur(Texture2D source)
@@ -119,7 +126,7 @@ namespace Fusion
             Vector2[] sampleOffsets = new Vector2[sampleCount];
 
             // The first sample always has a zero offset.
-            sampleWeights[0] = ComputeGaussian(0, 4f);
+            sampleWeights[0] = ComputeGaussian(0, bloomSettings.BlurAmount);
             sampleOffsets[0] = new Vector2(0);
 
             // Maintain a sum of all the weighting values.
@@ -130,7 +137,7 @@ namespace Fusion
             for (int i = 0; i < sampleCount / 2; i++)
             {
                 // Store weights for the positive and negative taps.
-                float weight = ComputeGaussian(i + 1, 4f);
+                float weight = ComputeGaussian(i + 1, bloomSettings.BlurAmount);
 
                 sampleWeights[i * 2 + 1] = weight;
                 sampleWeights[i * 2 + 2] = weight;

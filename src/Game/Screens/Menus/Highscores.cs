@@ -116,9 +116,10 @@ namespace Fusion
 
             for (int i = 0; i < bestScore.Count; i++)
             {
-                if (bestScore[i].name == name && score > bestScore[i].score)
+                if (bestScore[i].name == name)
                 {
-                    bestScore[i] = new Score(name, score);
+                    if (score > bestScore[i].score)
+                        bestScore[i] = new Score(name, score);
                     return;
                 }
             }
@@ -195,14 +196,16 @@ namespace Fusion
         {
             if (Core.storageDevice != null && Core.storageDevice.IsConnected)
             {
-                StorageContainer container = Core.storageDevice.OpenContainer("Constrictor");
-                string filename = Path.Combine(container.Path, "highscores.xml");
+                using (StorageContainer container = Core.storageDevice.OpenContainer("Constrictor"))
+                {
+                    string filename = Path.Combine(container.Path, "highscores.xml");
 
-                FileStream file = File.Open(filename, FileMode.Create);
-                XmlSerializer serializer = new XmlSerializer(typeof(ScoreData));
-                serializer.Serialize(file, Highscores.scoreData);
-                file.Close();
-                container.Dispose();
+                    using (FileStream file = File.Open(filename, FileMode.Create))
+                    {
+                        XmlSerializer serializer = new XmlSerializer(typeof(ScoreData));
+                        serializer.Serialize(file, Highscores.scoreData);
+                    }
+                }
 
                 Highscores.saveRequired = false;
             }
@@ -215,17 +218,19 @@ namespace Fusion
                 return;
             }
 
-            StorageContainer container = Core.storageDevice.OpenContainer("Constrictor");
-            string filename = Path.Combine(container.Path, "highscores.xml");
-
-            if (File.Exists(filename))
+            using (StorageContainer container = Core.storageDevice.OpenContainer("Constrictor"))
             {
-                FileStream file = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
-                XmlSerializer serializer = new XmlSerializer(typeof(ScoreData));
-                Highscores.scoreData = (ScoreData)serializer.Deserialize(file);
-                file.Close();
+                string filename = Path.Combine(container.Path, "highscores.xml");
+
+                if (File.Exists(filename))
+                {
+                    using (FileStream file = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read))
+                    {
+                        XmlSerializer serializer = new XmlSerializer(typeof(ScoreData));
+                        Highscores.scoreData = (ScoreData)serializer.Deserialize(file);
+                    }
+                }
             }
-            container.Dispose();
         }
     }
 }

@@ -9,14 +9,15 @@ namespace Fusion
 {
 	public class SoundManager
 	{
-		public struct Sound { SoundEffect soundEffect; float lastPlay;
+		public class Sound { SoundEffect soundEffect; float lastPlay;
 		public Sound(string name)
 		{
 			soundEffect = Core.content.Load<SoundEffect>("Content\\Sounds\\" + name); lastPlay = 0f;
 		}
 		public void Update(float period)
 		{
-			lastPlay -= period;
+			if (lastPlay > 0)
+				lastPlay -= period;
 		}
 		public void Play()
 		{	
