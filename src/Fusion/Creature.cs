@@ -228,10 +228,10 @@ namespace Fusion
                 float value = GamePad.GetState(index).Triggers.Left;
 
                 if (GamePad.GetState(index).DPad.Left == ButtonState.Pressed
-                    || index == 0 && Input.KeyDown(Keys.A)
-                    || index == (PlayerIndex)1 && Input.KeyDown(Keys.J)
-                    || index == (PlayerIndex)2 && Input.KeyDown(Keys.Left)
-                    || index == (PlayerIndex)3 && Input.KeyDown(Keys.NumPad1))
+                    || index == PlayerIndex.One && Input.KeyDown(Keys.A)
+                    || index == PlayerIndex.Two && Input.KeyDown(Keys.J)
+                    || index == PlayerIndex.Three && Input.KeyDown(Keys.Left)
+                    || index == PlayerIndex.Four && Input.KeyDown(Keys.NumPad1))
                     value = 1;
 
                 return value;
@@ -245,10 +245,10 @@ namespace Fusion
                 float value = GamePad.GetState(index).Triggers.Right;
 
                 if (GamePad.GetState(index).DPad.Right == ButtonState.Pressed
-                    || index == 0 && Input.KeyDown(Keys.D)
-                    || index == (PlayerIndex)1 && Input.KeyDown(Keys.L)
-                    || index == (PlayerIndex)2 && Input.KeyDown(Keys.Right)
-                    || index == (PlayerIndex)3 && Input.KeyDown(Keys.NumPad3))
+                    || index == PlayerIndex.One && Input.KeyDown(Keys.D)
+                    || index == PlayerIndex.Two && Input.KeyDown(Keys.L)
+                    || index == PlayerIndex.Three && Input.KeyDown(Keys.Right)
+                    || index == PlayerIndex.Four && Input.KeyDown(Keys.NumPad3))
                     value = 1;
 
                 return value;
@@ -260,10 +260,10 @@ namespace Fusion
             get
             {
                 if (GamePad.GetState(index).Buttons.A == ButtonState.Pressed
-                    || index == (PlayerIndex)0 && Input.KeyDown(Keys.W)
-                    || index == (PlayerIndex)1 && Input.KeyDown(Keys.I)
-                    || index == (PlayerIndex)2 && Input.KeyDown(Keys.Up)
-                    || index == (PlayerIndex)3 && Input.KeyDown(Keys.NumPad5))
+                    || index == PlayerIndex.One && Input.KeyDown(Keys.W)
+                    || index == PlayerIndex.Two && Input.KeyDown(Keys.I)
+                    || index == PlayerIndex.Three && Input.KeyDown(Keys.Up)
+                    || index == PlayerIndex.Four && Input.KeyDown(Keys.NumPad5))
                     return true;
 
                 return false;
@@ -276,10 +276,10 @@ namespace Fusion
             {
                 if (GamePad.GetState(index).Buttons.X == ButtonState.Pressed
                     || GamePad.GetState(index).Buttons.B == ButtonState.Pressed
-                    || index == (PlayerIndex)0 && Input.KeyDown(Keys.S)
-                    || index == (PlayerIndex)1 && Input.KeyDown(Keys.K)
-                    || index == (PlayerIndex)2 && Input.KeyDown(Keys.Down)
-                    || index == (PlayerIndex)3 && Input.KeyDown(Keys.NumPad2))
+                    || index == PlayerIndex.One && Input.KeyDown(Keys.S)
+                    || index == PlayerIndex.Two && Input.KeyDown(Keys.K)
+                    || index == PlayerIndex.Three && Input.KeyDown(Keys.Down)
+                    || index == PlayerIndex.Four && Input.KeyDown(Keys.NumPad2))
                     return true;
 
                 return false;
@@ -308,21 +308,21 @@ namespace Fusion
             {
                 if (Core.game.mode == GameMode.Sport)
                 {
-                    if (index == 0 || index == (PlayerIndex)2)
+                    if (index == PlayerIndex.One || index == PlayerIndex.Three)
                         return new Vector4(1.0f, 0.5f, 0.2f, 1);
                     return new Vector4(0.2f, 0.0f, 0.6f, 1);
                 }
 
-                if (index == 0)
+                if (index == PlayerIndex.One)
                     return pythonColor;
 
-                if (index == (PlayerIndex)1)
+                if (index == PlayerIndex.Two)
                     return buggerColor;
 
-                if (index == (PlayerIndex)2)
+                if (index == PlayerIndex.Three)
                     return dragonColor;
 
-                if (index == (PlayerIndex)3)
+                if (index == PlayerIndex.Four)
                     return wyrmColor;
 
                 return Vector4.Zero;
@@ -618,7 +618,7 @@ namespace Fusion
                         
                         Core.soundManager.PlaySound("Dash");
 
-                        Input.HardVibe(index, (float)0.8f, 0.30f, true); 
+                        Input.HardVibe(index, 0.8f, 0.30f, true); 
                         Input.FastVibe(index, 1.0f, 0.5f, false);
                     }
                 }

@@ -84,22 +84,22 @@ namespace Fusion
 			{
 				PlayerIndex index = (PlayerIndex)n;
 				
-				if (GamePad.GetState(index).DPad.Left == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.X <= -0.5f || Input.KeyDown(Microsoft.Xna.Framework.Input.Keys.Left))
+				if (GamePad.GetState(index).DPad.Left == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.X <= -0.5f || Input.KeyDown(Keys.Left))
 					inputLeft = true;
 					
-				if (GamePad.GetState(index).DPad.Right == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.X >= 0.5f || Input.KeyDown(Microsoft.Xna.Framework.Input.Keys.Right))
+				if (GamePad.GetState(index).DPad.Right == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.X >= 0.5f || Input.KeyDown(Keys.Right))
 					inputRight = true;
 					
-				if (GamePad.GetState(index).DPad.Up == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.Y >= 0.5f || Input.KeyDown(Microsoft.Xna.Framework.Input.Keys.Up))
+				if (GamePad.GetState(index).DPad.Up == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.Y >= 0.5f || Input.KeyDown(Keys.Up))
 					inputUp = true;
 					
-				if (GamePad.GetState(index).DPad.Down == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.Y <= -0.5f || Input.KeyDown(Microsoft.Xna.Framework.Input.Keys.Down))
+				if (GamePad.GetState(index).DPad.Down == ButtonState.Pressed || GamePad.GetState(index).ThumbSticks.Left.Y <= -0.5f || Input.KeyDown(Keys.Down))
 					inputDown = true;
 				
-				if (GamePad.GetState(index).Buttons.Back == ButtonState.Pressed || Input.KeyDown(Microsoft.Xna.Framework.Input.Keys.Back))
+				if (GamePad.GetState(index).Buttons.Back == ButtonState.Pressed || Input.KeyDown(Keys.Back))
 					inputQuit = true;
 				
-				if (GamePad.GetState(index).Buttons.A == ButtonState.Pressed || Input.KeyDown(Microsoft.Xna.Framework.Input.Keys.Enter))
+				if (GamePad.GetState(index).Buttons.A == ButtonState.Pressed || Input.KeyDown(Keys.Enter))
 					inputSpawn = true;
 			}
 			

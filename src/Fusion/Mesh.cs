@@ -240,15 +240,15 @@ namespace Fusion
             int num = 0;
             for (int i = 0; i <= (int)((br.X - tl.X) / cellsize); i++)
             {
-                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + (float)i * cellsize, tl.Y, 0f), Vector3.Up, default(Vector2)));
-                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + (float)i * cellsize, br.Y, 0f), Vector3.Up, default(Vector2)));
+                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + i * cellsize, tl.Y, 0f), Vector3.Up, default(Vector2)));
+                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + i * cellsize, br.Y, 0f), Vector3.Up, default(Vector2)));
                 list2.Add(num++);
                 list2.Add(num++);
             }
             for (int j = 0; j <= (int)((br.Y - tl.Y) / cellsize); j++)
             {
-                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X, tl.Y + (float)j * cellsize, 0f), Vector3.Up, default(Vector2)));
-                list.Add(new VertexPositionNormalTexture(new Vector3(br.X, tl.Y + (float)j * cellsize, 0f), Vector3.Up, default(Vector2)));
+                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X, tl.Y + j * cellsize, 0f), Vector3.Up, default(Vector2)));
+                list.Add(new VertexPositionNormalTexture(new Vector3(br.X, tl.Y + j * cellsize, 0f), Vector3.Up, default(Vector2)));
                 list2.Add(num++);
                 list2.Add(num++);
             }

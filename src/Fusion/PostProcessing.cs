@@ -102,11 +102,11 @@ namespace Fusion
                 source.Height, 1, source.Format);
 
             Core.graphicsDevice.SetRenderTarget(0, renderTarget);
-            SetBlurParameters(1.0f / (float)source.Width, 1.0f);   // Horizontal
+            SetBlurParameters(1.0f / source.Width, 1.0f);   // Horizontal
             DrawFullscreen(source, gaussianBlur, renderTarget);
 
             GraphicsDevice.SetRenderTarget(0, null);
-            SetBlurParameters(0.0f, 1.0f / (float)source.Height);   // Vertical
+            SetBlurParameters(0.0f, 1.0f / source.Height);   // Vertical
             DrawFullscreen(renderTarget.GetTexture(), gaussianBlur, renderTarget);
 
             GraphicsDevice.SetRenderTarget(0, null);

@@ -105,7 +105,7 @@ namespace Fusion
         {
             active = true;
             visible = true;
-            lastTouch = (PlayerIndex)0;
+            lastTouch = PlayerIndex.One;
             type = t;
 
             switch (type)
@@ -350,25 +350,25 @@ namespace Fusion
                         {
                             Highscores.purpleScore++;
                             //Give points if last touch is from team mate or subtract point if last touch by enemy
-                            if (lastTouch == (PlayerIndex)1 && Core.game.players[1] != null)
+                            if (lastTouch == PlayerIndex.Two && Core.game.players[1] != null)
                             {
                                 Core.game.players[1].points++;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
                                                                        new Vector4(0.2f, 0.0f, 0.6f, 1.0f), 1.0f, 16);
                             }
-                            if (lastTouch == (PlayerIndex)3 && Core.game.players[3] != null)
+                            if (lastTouch == PlayerIndex.Four && Core.game.players[3] != null)
                             {
                                 Core.game.players[3].points++;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
                                                                        new Vector4(0.2f, 0.0f, 0.6f, 1.0f), 1.0f, 16);
                             }
-                            if (lastTouch == (PlayerIndex)0 && Core.game.players[0] != null)
+                            if (lastTouch == PlayerIndex.One && Core.game.players[0] != null)
                             {
                                 Core.game.players[0].points--;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
                                                                        new Vector4(0.2f, 0.0f, 0.6f, 1.0f), 1.0f, 16);
                             }
-                            if (lastTouch == (PlayerIndex)2 && Core.game.players[2] != null)
+                            if (lastTouch == PlayerIndex.Three && Core.game.players[2] != null)
                             {
                                 Core.game.players[2].points--;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
@@ -386,25 +386,25 @@ namespace Fusion
                         {
                             Highscores.orangeScore++;
                             //Give points if last touch is from team mate or subtract point if last touch by enemy
-                            if (lastTouch == (PlayerIndex)0 && Core.game.players[0] != null)
+                            if (lastTouch == PlayerIndex.One && Core.game.players[0] != null)
                             {
                                 Core.game.players[0].points++;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
                                                                        new Vector4(1.0f, 0.5f, 0.2f, 1.0f), 1.0f, 16);
                             }
-                            if (lastTouch == (PlayerIndex)2 && Core.game.players[2] != null)
+                            if (lastTouch == PlayerIndex.Three && Core.game.players[2] != null)
                             {
                                 Core.game.players[2].points++;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
                                                                        new Vector4(1.0f, 0.5f, 0.2f, 1.0f), 1.0f, 16);
                             }
-                            if (lastTouch == (PlayerIndex)1 && Core.game.players[1] != null)
+                            if (lastTouch == PlayerIndex.Two && Core.game.players[1] != null)
                             {
                                 Core.game.players[1].points--;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,
                                                                        new Vector4(1.0f, 0.5f, 0.2f, 1.0f), 1.0f, 16);
                             }
-                            if (lastTouch == (PlayerIndex)3 && Core.game.players[3] != null)
+                            if (lastTouch == PlayerIndex.Four && Core.game.players[3] != null)
                             {
                                 Core.game.players[3].points--;
                                 Core.game.particleManager.AddParticles(ParticleManager.ParticleType.Smash, origin,

@@ -8,13 +8,13 @@ namespace Fusion
             var core = new Core();
             try
             {
-                ((Microsoft.Xna.Framework.Game)core).Run();
+                core.Run();
             }
             finally
             {
                 if (core != null)
                 {
-                    ((IDisposable)core).Dispose();
+                    core.Dispose();
                 }
             }
         }
