@@ -52,8 +52,6 @@ namespace Fusion {
       origin = new Vector3(0, 0, 1);
       heading = forward;
       fov = 45;
-
-      Plane ground = new Plane(new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(1, 0, 0));
     }
 
     public void Update(float period) {

@@ -247,29 +247,25 @@ namespace Fusion
         public void UpdateGameplay(float period)
         {
             GamePadState pad = GamePad.GetState(PlayerIndex.One);
-            GamePadButtons player1Buttons = pad.Buttons;
-            if (player1Buttons.Start == ButtonState.Pressed)
+            if (pad.Buttons.Start == ButtonState.Pressed)
             {
                 SpawnPlayer(PlayerIndex.One);
             }
 
             pad = GamePad.GetState(PlayerIndex.Two);
-            GamePadButtons player2Buttons = pad.Buttons;
-            if (player2Buttons.Start == ButtonState.Pressed)
+            if (pad.Buttons.Start == ButtonState.Pressed)
             {
                 SpawnPlayer(PlayerIndex.Two);
             }
 
             pad = GamePad.GetState(PlayerIndex.Three);
-            GamePadButtons player3Buttons = pad.Buttons;
-            if (player3Buttons.Start == ButtonState.Pressed)
+            if (pad.Buttons.Start == ButtonState.Pressed)
             {
                 SpawnPlayer(PlayerIndex.Three);
             }
 
             pad = GamePad.GetState(PlayerIndex.Four);
-            GamePadButtons player4Buttons = pad.Buttons;
-            if (player4Buttons.Start == ButtonState.Pressed)
+            if (pad.Buttons.Start == ButtonState.Pressed)
             {
                 SpawnPlayer(PlayerIndex.Four);
             }

@@ -840,9 +840,7 @@ namespace Fusion
 
         public void CollideCreature(Creature other)
         {
-            Creature self = this;
-
-            if (other == self || ghostTimer > 0)
+            if (other == this || ghostTimer > 0)
                 return;
 
             if (RadiusIntersect(other.origin, other.radius))

@@ -38,10 +38,9 @@ namespace Fusion {
 
       float dashCount = length * creature.dashCharge;
       for (int i = 0; i < length; i++) {
-        Matrix mat = Matrix.CreateScale(creature.pieces[i].radius * creature.pieces[i].edgeScale) *
+        bodyMatrices[i] = Matrix.CreateScale(creature.pieces[i].radius * creature.pieces[i].edgeScale) *
             Matrix.CreateRotationZ(creature.pieces[i].angle) *
             Matrix.CreateTranslation(creature.pieces[i].origin);
-        bodyMatrices[i] = mat;
 
         if ((Core.game.mode == GameMode.Normal || Core.game.mode == GameMode.Predator) &&
           i < creature.predatorTimer) {

@@ -216,8 +216,6 @@ namespace Fusion
 			#endregion
 			
 			#region InfoText
-			string temp = this.infoText;
-			
 			infoTextSize = Core.fonts["Expoo"].MeasureString(infoText);
 			
 			//Progress

@@ -103,8 +103,7 @@ namespace Fusion
             if (this.indices.Length > 0)
             {
                 Core.graphicsDevice.VertexDeclaration = Mesh.vertexDeclaration;
-                Matrix value = Matrix.CreateScale(this.scale) * Matrix.CreateRotationZ(this.angle) * Matrix.CreateTranslation(this.origin);
-                Core.shineEffect.Parameters["World"].SetValue(value);
+                Core.shineEffect.Parameters["World"].SetValue(Matrix.CreateScale(this.scale) * Matrix.CreateRotationZ(this.angle) * Matrix.CreateTranslation(this.origin));
                 Core.shineEffect.Parameters["Color"].SetValue(this.color);
                 Core.shineEffect.Begin();
                 using (IEnumerator<EffectPass> enumerator = Core.shineEffect.CurrentTechnique.Passes.GetEnumerator())
@@ -231,8 +230,6 @@ namespace Fusion
         }
         public void GenerateGrid2D(Vector2 tl, Vector2 br, float cellsize, Color color)
         {
-            Mesh mesh = new Mesh();
-            mesh.Initialize();
             List<VertexPositionNormalTexture> list = new List<VertexPositionNormalTexture>();
             List<int> list2 = new List<int>();
             this.primType = PrimitiveType.LineList;

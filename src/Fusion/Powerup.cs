@@ -212,8 +212,7 @@ namespace Fusion
 
             if (origin.Z <= radius * 0.5f && velocity.Z < 0.0f)
             {
-                float v = velocity.Z;
-                velocity.Z = -v * 0.8f;
+                velocity.Z = -velocity.Z * 0.8f;
             }
             else
             {

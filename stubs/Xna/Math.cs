@@ -107,19 +107,6 @@ namespace Microsoft.Xna.Framework
         public static Matrix operator *(Matrix a, Matrix b) => new Matrix(a.M * b.M);
     }
 
-    public record struct Plane
-    {
-        public Vector3 Normal;
-        public float D;
-
-        public Plane(Vector3 point1, Vector3 point2, Vector3 point3)
-        {
-            Num.Plane plane = Num.Plane.CreateFromVertices(point1.N, point2.N, point3.N);
-            Normal = Vector3.From(plane.Normal);
-            D = plane.D;
-        }
-    }
-
     public static class MathHelper
     {
         public const float Pi = MathF.PI;
