@@ -15,8 +15,8 @@ namespace Fusion
         private VertexDeclaration vertexDeclaration;
         private VertexBuffer vertexBuffer;
         private IndexBuffer indexBuffer;
-        private Matrix[] tempMatrices = new Matrix[40];
-        private Vector4[] tempColors = new Vector4[40];
+        private Matrix[] tempMatrices = new Matrix[MaxInstances];
+        private Vector4[] tempColors = new Vector4[MaxInstances];
         public InstancedMesh(Model model)
         {
             this.primitiveType = PrimitiveType.TriangleList;

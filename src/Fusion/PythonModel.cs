@@ -9,8 +9,8 @@ using System;
 
 namespace Fusion {
   public class PythonModel {
-    public static Matrix[] bodyMatrices = new Matrix[1024];
-    public static Vector4[] bodyColors = new Vector4[1024];
+    public static Matrix[] bodyMatrices = new Matrix[Creature.MaxLength];
+    public static Vector4[] bodyColors = new Vector4[Creature.MaxLength];
 
     public static Model headModel;
     public static Model jawModel;

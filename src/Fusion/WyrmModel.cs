@@ -15,8 +15,8 @@ namespace Fusion {
     };
 
     public static Matrix[] teethMatrices = new Matrix[8];
-    public static Matrix[] bodyMatrices = new Matrix[1024];
-    public static Vector4[] bodyColors = new Vector4[1024];
+    public static Matrix[] bodyMatrices = new Matrix[Creature.MaxLength];
+    public static Vector4[] bodyColors = new Vector4[Creature.MaxLength];
 
     public static Model headModel;
     public static InstancedModel toothModel;
