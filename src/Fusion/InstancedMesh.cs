@@ -43,17 +43,17 @@ namespace Fusion
                 pass.Begin();
                 for (int i = 0; i < instanceTransforms.Length; i += MaxInstances)
                 {
-                    int num = instanceTransforms.Length - i;
-                    if (num > MaxInstances)
+                    int instanceCount = instanceTransforms.Length - i;
+                    if (instanceCount > MaxInstances)
                     {
-                        num = MaxInstances;
+                        instanceCount = MaxInstances;
                     }
-                    Array.Copy(instanceTransforms, i, this.tempMatrices, 0, num);
-                    Array.Copy(instanceColors, i, this.tempColors, 0, num);
+                    Array.Copy(instanceTransforms, i, this.tempMatrices, 0, instanceCount);
+                    Array.Copy(instanceColors, i, this.tempColors, 0, instanceCount);
                     Core.shineInstanced.Parameters["InstanceTransforms"].SetValue(this.tempMatrices);
                     Core.shineInstanced.Parameters["InstanceColors"].SetValue(this.tempColors);
                     Core.shineInstanced.CommitChanges();
-                    Core.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num * this.vertexCount, 0, num * this.indexCount / 3);
+                    Core.graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, instanceCount * this.vertexCount, 0, instanceCount * this.indexCount / 3);
                 }
                 pass.End();
             }
@@ -68,35 +68,35 @@ namespace Fusion
         }
         private void ReplicateIndexData(int[] indices)
         {
-            int[] array = new int[indices.Length * MaxInstances];
-            int num = 0;
+            int[] replicatedIndices = new int[indices.Length * MaxInstances];
+            int next = 0;
             for (int i = 0; i < MaxInstances; i++)
             {
-                int num2 = i * this.vertexCount;
+                int vertexOffset = i * this.vertexCount;
                 for (int j = 0; j < this.indexCount; j++)
                 {
-                    array[num] = indices[j] + num2;
-                    num++;
+                    replicatedIndices[next] = indices[j] + vertexOffset;
+                    next++;
                 }
             }
             if (this.indexBuffer != null)
             {
                 this.indexBuffer.Dispose();
             }
-            this.indexBuffer = new IndexBuffer(Core.graphicsDevice, 4 * array.Length, BufferUsage.None, IndexElementSize.ThirtyTwoBits);
-            this.indexBuffer.SetData<int>(array);
+            this.indexBuffer = new IndexBuffer(Core.graphicsDevice, 4 * replicatedIndices.Length, BufferUsage.None, IndexElementSize.ThirtyTwoBits);
+            this.indexBuffer.SetData<int>(replicatedIndices);
         }
         public void ReadModel(InstancedModel model)
         {
             InstancedModelPart instancedModelPart = model.modelParts[0];
             this.indexCount = instancedModelPart.indexCount;
-            int[] array = new int[this.indexCount];
-            instancedModelPart.indexBuffer.GetData<int>(array);
+            int[] indices = new int[this.indexCount];
+            instancedModelPart.indexBuffer.GetData<int>(indices);
             this.vertexCount = instancedModelPart.vertexCount;
             this.vertexStride = instancedModelPart.vertexStride;
             this.vertexDeclaration = instancedModelPart.vertexDeclaration;
             this.vertexBuffer = instancedModelPart.vertexBuffer;
-            this.ReplicateIndexData(array);
+            this.ReplicateIndexData(indices);
         }
         public void ReadModel(Model model)
         {

@@ -110,10 +110,10 @@ namespace Fusion
                 {
                     while (enumerator.MoveNext())
                     {
-                        EffectPass current = enumerator.Current;
-                        current.Begin();
+                        EffectPass pass = enumerator.Current;
+                        pass.Begin();
                         Core.graphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(this.primType, this.vertices, 0, this.vertices.Length, this.indices, 0, Mesh.NumPrims(this.primType, this.indices.Length));
-                        current.End();
+                        pass.End();
                     }
                 }
                 Core.shineEffect.End();
@@ -124,8 +124,8 @@ namespace Fusion
             if (this.indices.Length > 0)
             {
                 Core.graphicsDevice.VertexDeclaration = Mesh.vertexDeclaration;
-                EffectParameter effectParameter = Core.shineEffect.Parameters["World"];
-                EffectParameter effectParameter2 = Core.shineEffect.Parameters["Color"];
+                EffectParameter worldParameter = Core.shineEffect.Parameters["World"];
+                EffectParameter colorParameter = Core.shineEffect.Parameters["Color"];
                 Core.shineEffect.Parameters["View"].SetValue(ConstrictorGame.instance.gameCam.view);
                 Core.shineEffect.Parameters["Projection"].SetValue(ConstrictorGame.instance.gameCam.projection);
                 Core.shineEffect.CurrentTechnique = Core.shineEffect.Techniques[this.technique];
@@ -134,19 +134,19 @@ namespace Fusion
                 {
                     while (enumerator.MoveNext())
                     {
-                        EffectPass current = enumerator.Current;
-                        current.Begin();
+                        EffectPass pass = enumerator.Current;
+                        pass.Begin();
                         for (int i = 0; i < transforms.Length; i++)
                         {
-                            effectParameter.SetValue(transforms[i]);
+                            worldParameter.SetValue(transforms[i]);
                             if (i < colors.Length)
                             {
-                                effectParameter2.SetValue(colors[i]);
+                                colorParameter.SetValue(colors[i]);
                             }
                             Core.shineEffect.CommitChanges();
                             Core.graphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(this.primType, this.vertices, 0, this.vertices.Length, this.indices, 0, Mesh.NumPrims(this.primType, this.indices.Length));
                         }
-                        current.End();
+                        pass.End();
                     }
                 }
                 Core.shineEffect.End();
@@ -214,43 +214,43 @@ namespace Fusion
         }
         public static int NumPrims(PrimitiveType type, int verts)
         {
-            int num = 0;
+            int leadingVerts = 0;
             if (type == PrimitiveType.LineStrip)
             {
-                num = 1;
+                leadingVerts = 1;
             }
             else
             {
                 if (type == PrimitiveType.TriangleFan || type == PrimitiveType.TriangleStrip)
                 {
-                    num = 2;
+                    leadingVerts = 2;
                 }
             }
-            return (verts - num) / Mesh.VertsPerPrim(type);
+            return (verts - leadingVerts) / Mesh.VertsPerPrim(type);
         }
         public void GenerateGrid2D(Vector2 tl, Vector2 br, float cellsize, Color color)
         {
-            List<VertexPositionNormalTexture> list = new List<VertexPositionNormalTexture>();
-            List<int> list2 = new List<int>();
+            List<VertexPositionNormalTexture> vertexList = new List<VertexPositionNormalTexture>();
+            List<int> indexList = new List<int>();
             this.primType = PrimitiveType.LineList;
             this.color = color.ToVector4();
-            int num = 0;
+            int nextIndex = 0;
             for (int i = 0; i <= (int)((br.X - tl.X) / cellsize); i++)
             {
-                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + i * cellsize, tl.Y, 0f), Vector3.Up, default(Vector2)));
-                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X + i * cellsize, br.Y, 0f), Vector3.Up, default(Vector2)));
-                list2.Add(num++);
-                list2.Add(num++);
+                vertexList.Add(new VertexPositionNormalTexture(new Vector3(tl.X + i * cellsize, tl.Y, 0f), Vector3.Up, default(Vector2)));
+                vertexList.Add(new VertexPositionNormalTexture(new Vector3(tl.X + i * cellsize, br.Y, 0f), Vector3.Up, default(Vector2)));
+                indexList.Add(nextIndex++);
+                indexList.Add(nextIndex++);
             }
             for (int j = 0; j <= (int)((br.Y - tl.Y) / cellsize); j++)
             {
-                list.Add(new VertexPositionNormalTexture(new Vector3(tl.X, tl.Y + j * cellsize, 0f), Vector3.Up, default(Vector2)));
-                list.Add(new VertexPositionNormalTexture(new Vector3(br.X, tl.Y + j * cellsize, 0f), Vector3.Up, default(Vector2)));
-                list2.Add(num++);
-                list2.Add(num++);
+                vertexList.Add(new VertexPositionNormalTexture(new Vector3(tl.X, tl.Y + j * cellsize, 0f), Vector3.Up, default(Vector2)));
+                vertexList.Add(new VertexPositionNormalTexture(new Vector3(br.X, tl.Y + j * cellsize, 0f), Vector3.Up, default(Vector2)));
+                indexList.Add(nextIndex++);
+                indexList.Add(nextIndex++);
             }
-            this.vertices = list.ToArray();
-            this.indices = list2.ToArray();
+            this.vertices = vertexList.ToArray();
+            this.indices = indexList.ToArray();
         }
     }
 }
