@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Constrictor.Tests
 {
-    // The rules that the jobs rest on.
+    // The rules that the features rest on.
     public class RuleTests
     {
         // A creature of its own, grown to its five pieces, out of the game's list, and no longer a ghost.

@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Constrictor.Tests
 {
-    // One test for each job the game offers, through Core as Program.Main starts it.
-    public class JobTests
+    // One test for each thing the game offers, through Core as Program.Main starts it.
+    public class FeatureTests
     {
         [Fact]
         public void Start_ShowsTheAttractScreenAndOpensTheMenuWhenIdle()
