@@ -1,4 +1,3 @@
-using System;
 namespace Fusion
 {
     internal static class Program
